@@ -1,0 +1,26 @@
+using System;
+using System.Threading;
+using System.Diagnostics.CodeAnalysis;
+
+namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
+{
+    static class AutoUpdateApp
+    {
+        private static void UpDaterThread()
+        {
+            UpdateProcessor up = new UpdateProcessor();
+            up.Start();
+        }
+
+        [STAThread]
+        [SuppressMessage("Microsoft.Usage", "CA1801:ReviewUnusedParameters", MessageId = "args", Justification = "These may be used for future parameter transfer between AutoUpdateApplication and Actions.dll")]
+        static void Main(string[] args)
+        {
+            Thread t = null;
+            ThreadStart ts = new ThreadStart(UpDaterThread);
+            t = new Thread(ts);
+            t.Start();
+            t.Join();
+        }
+    }
+}

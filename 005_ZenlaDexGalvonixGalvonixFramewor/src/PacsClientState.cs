@@ -1,0 +1,4 @@
+namespace ZenlaDex.Galvonix.GalvonixFramework {
+  public class PacsClientState {
+  }
+}

@@ -131,7 +131,12 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
                     }
 
                     IActionCmd cmd = tmp.GetActionCmd();
-                    if (null != cmd)
+                    if (null == cmd)
+                    {
+                        log.Error("UpdateProcessor: Unknown cmd, transaction ended.");
+                        break; // next transaction please
+                    }
+                    else
                     {
                         log.Info("UpdateProcessor: About to execute cmd " + cmd.GetName() + ".");
                         int result = cmd.Execute();

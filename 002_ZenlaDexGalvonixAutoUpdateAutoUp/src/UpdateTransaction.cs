@@ -149,7 +149,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
         private string GetMachineFilterContents()
         {
             string tmpResult = "*";
-            XPathNavigator actionNode = mTransactionNode.SelectSingleNode("//machinefilter");
+            XPathNavigator actionNode = mTransactionNode.SelectSingleNode("machinefilter");
             if (null == actionNode)
             {
                 return tmpResult;

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.Win32;
+
+namespace ZenlaDex.Galvonix.Tests
+{
+    /// <summary>
+    /// What the tests share: temporary folders, the built programs, a registry of their own and child processes.
+    /// </summary>
+    internal static class TestHost
+    {
+        internal const string ClientKey = "Software\\Quatenex\\Healthcare\\GALVONIXClient";
+
+        static TestHost()
+        {
+            // This test process keeps its registry in a folder of its own.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", NewDir("registry"));
+        }
+
+        internal static string OutputDir
+        {
+            get { return Path.GetDirectoryName(typeof(TestHost).Assembly.Location); }
+        }
+
+        /// <summary>The build output of a part, e.g. "002_ZenlaDexGalvonixAutoUpdateAutoUp".</summary>
+        internal static string PartOutput(string part)
+        {
+            string dir = OutputDir;
+            while (!File.Exists(Path.Combine(dir, "Galvonix.slnx")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            return Path.Combine(dir, part, "bin", Path.GetFileName(OutputDir));
+        }
+
+        internal static string NewDir(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "galvonix-tests", name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>A copy of a part's build output in a new folder.</summary>
+        internal static string CopyOfPart(string part)
+        {
+            string dir = NewDir(part);
+            foreach (string file in Directory.GetFiles(PartOutput(part)))
+            {
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            }
+            return dir;
+        }
+
+        internal static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        internal static void SetUpdateUri(string uri)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ClientKey))
+            {
+                key.SetValue("UpdateUri", uri);
+            }
+        }
+
+        /// <summary>Writes a registry folder for MONO_REGISTRY_PATH, as the README's examples do.</summary>
+        internal static string RegistryFolder(string hive, string key, string values)
+        {
+            string dir = NewDir("registry");
+            string keyDir = Path.Combine(dir, hive, key.ToLowerInvariant().Replace('\\', '/'));
+            Directory.CreateDirectory(keyDir);
+            File.WriteAllText(Path.Combine(keyDir, "values.xml"), "<values>" + values + "</values>");
+            return dir;
+        }
+
+        /// <summary>Starts a managed program under mono with MONO_IOMAP=all and the registry folder given.</summary>
+        internal static Process StartMono(string exe, string args, string registry, IDictionary<string, string> env)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);
+            info.UseShellExecute = false;
+            info.WorkingDirectory = Path.GetDirectoryName(exe);
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+            if (env != null)
+            {
+                foreach (KeyValuePair<string, string> pair in env)
+                {
+                    info.EnvironmentVariables[pair.Key] = pair.Value;
+                }
+            }
+            return Process.Start(info);
+        }
+
+        internal static int RunMono(string exe, string args, string registry)
+        {
+            using (Process process = StartMono(exe, args, registry, null))
+            {
+                if (!process.WaitForExit(120000))
+                {
+                    process.Kill();
+                    throw new TimeoutException(exe + " did not end");
+                }
+                return process.ExitCode;
+            }
+        }
+
+        internal static void WaitFor(Func<bool> condition, int seconds, string what)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                {
+                    throw new TimeoutException("Timed out waiting for " + what);
+                }
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+    }
+}

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using ZenlaDex.Galvonix.AutoUpdate.ActionInterfaces;
 using System.Text;
+using System.Threading;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Reflection;
@@ -66,12 +67,17 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
             MessageBoxButtons buttons = GetButtonsFromMessageOptions();
             Icon icon = GetIconFromMessageType();
             int timeToShow = MessageDuration();
+            // The dialog leaves a Windows Forms synchronization context on this thread; it is put back
+            // afterwards, so that the actions after this one (reportupdate's WCF call) do not wait on a
+            // message loop that no longer runs.
+            SynchronizationContext callerContext = SynchronizationContext.Current;
             MessageForm form = new MessageForm(MessageText(),
                                 MessageTitle(),
                                 buttons,
                                 icon, 
                                 timeToShow);
             form.ShowDialog();
+            SynchronizationContext.SetSynchronizationContext(callerContext);
             if (form.DialogResult == DialogResult.No ||
                 form.DialogResult == DialogResult.Cancel) {
                 //No or cancel was selected, cancel update

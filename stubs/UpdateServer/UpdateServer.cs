@@ -89,6 +89,7 @@ namespace ZenlaDex.Galvonix.Stubs
             if (isService && request.HttpMethod == "PUT" && segments.Length == 3)
             {
                 Put(Uri.UnescapeDataString(segments[1]), Uri.UnescapeDataString(segments[2]), request.InputStream);
+                Send(response, "application/xml", new byte[0]);
             }
             else if (isService && request.HttpMethod == "GET" && segments.Length == 1)
             {

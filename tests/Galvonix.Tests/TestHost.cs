@@ -17,8 +17,17 @@ namespace ZenlaDex.Galvonix.Tests
 
         static TestHost()
         {
-            // This test process keeps its registry in a folder of its own.
+            // What an earlier run left goes; this test process keeps its registry in a folder of its own.
+            if (Directory.Exists(Root))
+            {
+                Directory.Delete(Root, true);
+            }
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", NewDir("registry"));
+        }
+
+        private static string Root
+        {
+            get { return Path.Combine(Path.GetTempPath(), "galvonix-tests"); }
         }
 
         internal static string OutputDir
@@ -39,18 +48,21 @@ namespace ZenlaDex.Galvonix.Tests
 
         internal static string NewDir(string name)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "galvonix-tests", name + "-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Root, name + "-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }
 
-        /// <summary>A copy of a part's build output in a new folder.</summary>
+        /// <summary>A copy of a part's build output (not what its runs left there) in a new folder.</summary>
         internal static string CopyOfPart(string part)
         {
             string dir = NewDir(part);
             foreach (string file in Directory.GetFiles(PartOutput(part)))
             {
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+                if (Array.IndexOf(new[] { ".exe", ".dll", ".config", ".so" }, Path.GetExtension(file)) >= 0)
+                {
+                    File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+                }
             }
             return dir;
         }

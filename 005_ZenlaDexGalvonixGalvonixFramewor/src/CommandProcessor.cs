@@ -6,7 +6,7 @@ namespace ZenlaDex.Galvonix.GalvonixFramework {
   /// <summary>
   /// Holds the queues and the PACS handler but never reads them yet.
   /// </summary>
-  public class CommandProcessor {
+  public class CommandProcessor : ICommandProcessor {
     /// <summary>
     /// The fields are only assigned, so the unused-field warning is silenced.
     /// </summary>

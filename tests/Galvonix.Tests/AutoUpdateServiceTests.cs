@@ -32,12 +32,8 @@ namespace ZenlaDex.Galvonix.Tests
                 "<value name=\"RestartAfterInSeconds\" type=\"int\">3</value>");
             string service = Path.Combine(TestHost.PartOutput("003_ZenlaDexGalvonixAutoUpdateAutoUp"), "AutoUpdateService.exe");
 
-            ProcessStartInfo info = new ProcessStartInfo("mono-service",
-                "--no-daemon -l:" + Path.Combine(programFiles, "lock") + " -d:" + programFiles + " " + service);
-            info.UseShellExecute = false;
-            info.EnvironmentVariables["ProgramFiles"] = programFiles;
-            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
-            Process host = Process.Start(info);
+            Process host = TestHost.Start("mono-service", "--no-daemon -l:" + Path.Combine(programFiles, "lock") + " -d:" + programFiles +
+                " " + service, programFiles, registry, "ProgramFiles", programFiles);
             try
             {
                 Func<string[]> pids = () => File.Exists(launches) ? File.ReadAllLines(launches) : new string[0];

@@ -106,7 +106,7 @@ namespace ZenlaDex.Galvonix.Tests
             File.WriteAllText(config, ConsoleConfig(Integration("GII", "GII_Gone", "Gone", "1.0", "/nowhere/GII_Gone.xml") +
                 Integration("GII+GALVONIX", "Example", "Example", "1.0.0", "ExampleIntegration.xml")));
 
-            using (Process console = TestHost.StartMono(Path.Combine(dir, "GalvonixConsole.exe"), "", registry, null))
+            using (Process console = TestHost.StartMono(Path.Combine(dir, "GalvonixConsole.exe"), "", registry))
             {
                 try
                 {
@@ -195,11 +195,8 @@ namespace ZenlaDex.Galvonix.Tests
             string launcher = Path.Combine(dir, "GalvonixConsole");
             File.Copy("/proc/self/exe", launcher);
             Process.Start("chmod", "+x \"" + launcher + "\"").WaitForExit();
-            ProcessStartInfo info = new ProcessStartInfo(launcher, "GalvonixConsole.exe");
-            info.UseShellExecute = false;
-            info.WorkingDirectory = dir;
-            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = TestHost.NewDir("registry");
-            Func<string, Process> start = args => { info.Arguments = "GalvonixConsole.exe " + args; return Process.Start(info); };
+            string registry = TestHost.NewDir("registry");
+            Func<string, Process> start = args => TestHost.Start(launcher, "GalvonixConsole.exe " + args, dir, registry);
 
             using (Process running = start(""))
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -94,27 +93,33 @@ namespace ZenlaDex.Galvonix.Tests
             return dir;
         }
 
-        /// <summary>Starts a managed program under mono with MONO_IOMAP=all and the registry folder given.</summary>
-        internal static Process StartMono(string exe, string args, string registry, IDictionary<string, string> env)
+        /// <summary>
+        /// Starts a program with MONO_IOMAP=all, the registry folder given and the other environment
+        /// variables given as name, value pairs.
+        /// </summary>
+        internal static Process Start(string program, string args, string workingDirectory, string registry, params string[] env)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);
+            ProcessStartInfo info = new ProcessStartInfo(program, args);
             info.UseShellExecute = false;
-            info.WorkingDirectory = Path.GetDirectoryName(exe);
+            info.WorkingDirectory = workingDirectory;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
-            if (env != null)
+            for (int i = 0; i < env.Length; i += 2)
             {
-                foreach (KeyValuePair<string, string> pair in env)
-                {
-                    info.EnvironmentVariables[pair.Key] = pair.Value;
-                }
+                info.EnvironmentVariables[env[i]] = env[i + 1];
             }
             return Process.Start(info);
         }
 
+        /// <summary>Starts a managed program under mono in its own folder.</summary>
+        internal static Process StartMono(string exe, string args, string registry)
+        {
+            return Start("mono", "\"" + exe + "\" " + args, Path.GetDirectoryName(exe), registry);
+        }
+
         internal static int RunMono(string exe, string args, string registry)
         {
-            using (Process process = StartMono(exe, args, registry, null))
+            using (Process process = StartMono(exe, args, registry))
             {
                 if (!process.WaitForExit(120000))
                 {

@@ -45,8 +45,10 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
         private static String GetUpdateUri() {
             String serverURL = string.Empty;
             String uri = GetRegistryValue("UpdateUri");
-            if (uri != null) {
-                serverURL = uri.Substring(0, uri.IndexOf("/UpdateCmds.xml",StringComparison.OrdinalIgnoreCase));
+            // an uri without the command file's name gives none
+            int index = (uri == null) ? -1 : uri.IndexOf("/UpdateCmds.xml",StringComparison.OrdinalIgnoreCase);
+            if (index != -1) {
+                serverURL = uri.Substring(0, index);
             }
             return serverURL;
         }
@@ -62,8 +64,12 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
                         
                         // Contains extra quotes needs to be trimmed...
                         progLocation = progLocation.Trim(new char[] {'\"'});
-                        // Need to dig up only the folder
-                        progLocation = progLocation.Substring(0, progLocation.IndexOf("IMPAX Client",StringComparison.OrdinalIgnoreCase));
+                        // Need to dig up only the folder; a path without it gives none
+                        int index = progLocation.IndexOf("IMPAX Client",StringComparison.OrdinalIgnoreCase);
+                        if (index == -1) {
+                            return null;
+                        }
+                        progLocation = progLocation.Substring(0, index);
                         
                         return progLocation;
                     }

@@ -52,6 +52,8 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
             XPathNavigator xpn = mUpdaterXml.CreateNavigator();
             //The following xpath query yields the flags in the updater file.
             XPathNavigator node = xpn.SelectSingleNode(@"//flag");
+            if (node == null)
+                return false;
             string installValue = node.GetAttribute("install", node.GetNamespace("flag"));
 
             if (installValue != "true")

@@ -269,8 +269,11 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
             if (null == updateUri)
                 return updateUri;
 
-            // use the Actions.dll that is accessible from the updateUri location
-            updateUri = updateUri.Substring(0, updateUri.IndexOf(@"UpdateCmds.xml", StringComparison.OrdinalIgnoreCase));
+            // use the Actions.dll that is accessible from the updateUri location; without the command file's name there is none
+            int index = updateUri.IndexOf(@"UpdateCmds.xml", StringComparison.OrdinalIgnoreCase);
+            if (-1 == index)
+                return null;
+            updateUri = updateUri.Substring(0, index);
             updateUri = updateUri + @"Actions.dll";
 
             return updateUri;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Diagnostics.CodeAnalysis;
 
 namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
@@ -82,18 +83,21 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
             string myMachineName = Dns.GetHostName();
             string myMachineNameLower = myMachineName.ToLower();
 
+            // we have more to do now in order to match the exclude and include criterias of the filter,
+            // at the entry that is our machine name as a whole, not a part of another name
+            int index = IndexOfEntry(lowerFilter, myMachineNameLower, false);
+
             if (lowerFilter.Contains("*"))
             {
-                if (!lowerFilter.Contains(myMachineNameLower)) return true; // example machine name: test1. machine name filter: test* and NOT exclude-include test1 is the case, hence I am eligible for the update
+                // example machine name: test1. machine name filter: test* and NOT exclude-include test1 is the case, hence the first pattern that matches stands for me
+                if (-1 == index) index = IndexOfEntry(lowerFilter, myMachineNameLower, true);
+                if (-1 == index) return false;
             }
             else
             {
                 // filter is not empty, so if it doesn't contain our machine name we can abort
-                if (!lowerFilter.Contains(myMachineNameLower)) return false;
+                if (-1 == index) return false;
             }
-
-            // we have more to do now in order to match the exclude and include criterias of the filter
-            int index = lowerFilter.IndexOf(myMachineNameLower);
 
             // if we're the first in the list, we're fine
             if (index == 0) return true;
@@ -112,6 +116,21 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
             if (lowerFilter.Substring(indexOfBracket - 1, 1).CompareTo("^") == 0) return false;
 
             return true;
+        }
+
+        /// <summary>
+        /// Finds the first entry of the filter that is the host name, or with wildcards a pattern such as "test*" that matches it.
+        /// </summary>
+        /// <returns>The entry's index in the filter, -1 if there is none.</returns>
+        private static int IndexOfEntry(string filter, string hostName, bool wildcards)
+        {
+            foreach (Match entry in Regex.Matches(filter, @"[^\s,\^\[\]]+"))
+            {
+                if (entry.Value == hostName ||
+                    (wildcards && Regex.IsMatch(hostName, "^" + Regex.Escape(entry.Value).Replace(@"\*", ".*") + "$")))
+                    return entry.Index;
+            }
+            return -1;
         }
 
         private bool IsHostNameIncludedBetweenBrackets(int index, string filter, out int indexOfBracket)

@@ -148,6 +148,28 @@ namespace ZenlaDex.Galvonix.Tests
                 Assert.Equal(0, run.Run());
                 Assert.False(File.Exists(run.Local));
                 Assert.Equal(actions, File.ReadAllBytes(Path.Combine(run.App, "Actions.dll")));
+
+                // A command file without a flag is not released either.
+                File.WriteAllText(run.Local, Cmds("1.0.0.0", "true").Replace("<flag install=\"true\" />", ""));
+                Assert.Equal(0, run.Run());
+                Assert.False(File.Exists(run.Local));
+            }
+        }
+
+        [Fact]
+        public void Job2_RegistryPathsWithoutTheExpectedNames_RunLocalActionsWithTheOwnActionsDll()
+        {
+            using (AppRun run = new AppRun())
+            {
+                File.WriteAllText(run.Local, Cmds("1.0.0.0", "true", Transaction("*", Action("cmd=\"run\" src=\"/bin/true\""))));
+                // An empty UpdateUri, and a client command outside an "IMPAX Client" folder.
+                string registry = TestHost.RegistryFolder("LocalMachine", TestHost.ClientKey, "<value name=\"UpdateUri\" type=\"string\"></value>");
+                string command = Path.Combine(registry, "ClassesRoot", "zenladex", "shell", "open", "command");
+                Directory.CreateDirectory(command);
+                File.WriteAllText(Path.Combine(command, "values.xml"), "<values><value name=\"\" type=\"string\">/opt/viewer/AppStart.exe</value></values>");
+
+                Assert.Equal(0, TestHost.RunMono(Path.Combine(run.App, "AutoUpdateApplication.exe"), "", registry));
+                Assert.Equal(new[] { "false" }, Pending(run.Local));
             }
         }
 
@@ -170,13 +192,16 @@ namespace ZenlaDex.Galvonix.Tests
         [InlineData("zzq1,{0}", true)]
         [InlineData("zzq1", false)]
         [InlineData("zzq1,^{0}", false)]
-        [InlineData("zzq*", true)]
+        [InlineData("zzq*", false)]
+        [InlineData("zzq1,{1}*", true)]
+        [InlineData("zzq1,^{1}*", false)]
+        [InlineData("{0}x", false)]
         [InlineData("zzq1,[zzq2,{0}]", true)]
         [InlineData("zzq1,^[zzq2,{0}]", false)]
         public void Job3_MachineFilter_DecidesWhetherTransactionRunsHere(string filter, bool runsHere)
         {
             // The first transaction names another machine; the second is decided by its own filter.
-            string xml = Cmds("1.0.0.0", "true", Transaction("zzq9"), Transaction(string.Format(filter, Host)));
+            string xml = Cmds("1.0.0.0", "true", Transaction("zzq9"), Transaction(string.Format(filter, Host, Host.Substring(0, 1))));
             XPathNodeIterator transactions = new XPathDocument(new StringReader(xml)).CreateNavigator().Select("//transaction");
             transactions.MoveNext();
             Assert.False(new UpdateTransaction(transactions.Current.Clone()).IsUpdateForMyMachine());

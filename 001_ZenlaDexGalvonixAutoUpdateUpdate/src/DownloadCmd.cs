@@ -67,9 +67,9 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
             }
 
             try {
-                // ensure destination directory exist
-                string dir = dst.Substring(0, dst.LastIndexOf("\\", StringComparison.OrdinalIgnoreCase));
-                if (!Directory.Exists(dir)) {
+                // ensure destination directory exist (a plain file name has none)
+                string dir = dst.Substring(0, Math.Max(0, dst.LastIndexOfAny(new char[] { '\\', '/' })));
+                if (dir.Length > 0 && !Directory.Exists(dir)) {
                     Directory.CreateDirectory(dir);
                 }
                 FileStream fs = new FileStream(dst, FileMode.Create, FileAccess.Write);

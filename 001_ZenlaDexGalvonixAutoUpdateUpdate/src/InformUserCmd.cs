@@ -77,9 +77,11 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
                                 icon, 
                                 timeToShow);
             form.ShowDialog();
+            DialogResult result = form.DialogResult;
+            form.Dispose();
             SynchronizationContext.SetSynchronizationContext(callerContext);
-            if (form.DialogResult == DialogResult.No ||
-                form.DialogResult == DialogResult.Cancel) {
+            if (result == DialogResult.No ||
+                result == DialogResult.Cancel) {
                 //No or cancel was selected, cancel update
                 log.Error("Execute inform failed with will retry");
                 return 1;

@@ -59,6 +59,10 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
                 System.Timers.Timer aTimer = new System.Timers.Timer();
                 aTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
                 aTimer.Interval = (mTimeToShow * 1000);
+                // fires once, and is disposed with the form
+                aTimer.AutoReset = false;
+                components = new System.ComponentModel.Container();
+                components.Add(aTimer);
                 aTimer.Enabled = true;
             }
         }

@@ -61,12 +61,13 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
  
             // Execute command
             String dst = Destination();
+            InstalledUpdatesClient iS = null;
 
             try {
                 // get this computers name
                 String myName = Dns.GetHostName();
 
-                InstalledUpdatesClient iS = new InstalledUpdatesClient();
+                iS = new InstalledUpdatesClient();
 
                 Integration installedUpdate = new Integration();
                 installedUpdate.Id = UpdateId();
@@ -80,6 +81,9 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
             }
             catch(Exception e) {
                 log.Error("Execute reportupdate failed with this message:" + e.Message);
+                if (iS != null) {
+                    iS.Abort();
+                }
                 return 1;
             }
         }

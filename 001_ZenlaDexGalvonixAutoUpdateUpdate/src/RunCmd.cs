@@ -56,6 +56,10 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
             p.StartInfo.FileName = Source();
             p.StartInfo.Arguments = CommandLineParams();
             p.StartInfo.UseShellExecute = true;
+            if (MustRunAsAdmin()) {
+                // asks for elevation
+                p.StartInfo.Verb = "runas";
+            }
             try {
                 p.Start();
                 // start to work and wait for a result
@@ -71,11 +75,13 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
                     // Process has ran too long, kill it.
                     log.Error("Execute run failed to complete in " + MaxWaitSeconds + " seconds.");
                     p.Kill();
+                    p.Close();
                 }
                 return 1;
             }
             catch (Exception ex) {
                 log.Error("Execute run failed with this message:" + ex.Message);
+                p.Close();
                 return 1;
             }
         }

@@ -139,6 +139,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateService
       // Never exits on its own. OnStop ends it with Thread.Abort, and the runtime rethrows
       // ThreadAbortException at the end of the catch below, so swallowing exceptions does not keep
       // the thread alive.
+      bool failed = false;
       while (true)
       {
         try
@@ -146,6 +147,14 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateService
           // Re-read on every pass, so a changed registry value takes effect at the next relaunch
           // without restarting the service.
           Int32 restartAfter = GetRestartAfter();
+
+          // After a failed pass (e.g. the updater could not be started) the interval is waited out
+          // here, outside the catch, before the next try.
+          if (failed)
+          {
+            failed = false;
+            mUpdaterAppRestartWaitHandle.WaitOne(restartAfter);
+          }
           
           mUpdaterProcess.StartProcessAndBypassUAC();
           
@@ -160,7 +169,8 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateService
           //we have to catch all exceptions here because we are on another thread...
         catch (Exception)
         {
-          //do nothing - just throw the error away...
+          //throw the error away, the next pass waits before it tries again...
+          failed = true;
         }
       }
     }

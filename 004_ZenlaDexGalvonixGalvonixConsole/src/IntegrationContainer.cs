@@ -323,10 +323,11 @@ namespace ZenlaDex.Galvonix.GalvonixConsole
                 // one throws here, which ends in LogAndExit with LOAD_CONFIG_FAILED.
                 string path = plugins[i].Attributes["config"].Value;
                 string type = plugins[i].Attributes["type"].Value;
-                // Only GII entries are pruned when their file is gone, so that a plug-in deleted
-                // from the client folder drops out of the saved configuration; other types are
-                // kept even if their file is missing.
-                if (type == "GII" && !File.Exists(path))
+                // Only GII entries (GII and GII+GALVONIX) are pruned when their file is gone, so that
+                // a plug-in deleted from the client folder drops out of the saved configuration;
+                // other types are kept even if their file is missing. A relative path is the
+                // console's own folder's, as when the integrations load.
+                if (type.StartsWith("GII", StringComparison.Ordinal) && !File.Exists(Path.Combine(DirectoryContainingCallingAssembly, path)))
                 {
                     plugins[i].ParentNode.RemoveChild(plugins[i]);
                 }
@@ -696,8 +697,13 @@ namespace ZenlaDex.Galvonix.GalvonixConsole
                     gii_plugins_dir = gii_plugins_dir.Trim(quote);
                     // Keeps everything before "IMPAX Client" and appends "IMPAX Client Plugins\",
                     // e.g. C:\Apps\IMPAX Client\client.exe becomes C:\Apps\IMPAX Client Plugins\.
-                    // If the text is not found, IndexOf gives -1 and Substring throws.
-                    gii_plugins_dir = gii_plugins_dir.Substring(0, gii_plugins_dir.IndexOf("IMPAX Client", StringComparison.OrdinalIgnoreCase)) + @"IMPAX Client Plugins\";
+                    // A path without that text names no plug-ins folder.
+                    int client_index = gii_plugins_dir.IndexOf("IMPAX Client", StringComparison.OrdinalIgnoreCase);
+                    if (client_index == -1)
+                    {
+                        return null;
+                    }
+                    gii_plugins_dir = gii_plugins_dir.Substring(0, client_index) + @"IMPAX Client Plugins\";
                     return gii_plugins_dir;
                 }
             }

@@ -125,6 +125,29 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
+        public void Job10_Start_CommandOutsideAClientFolder_LoadsWithoutPlugins()
+        {
+            string registry = TestHost.RegistryFolder("ClassesRoot", "ZenlaDex\\shell\\open\\command",
+                "<value name=\"\" type=\"string\">/opt/viewer/AppStart.exe</value>");
+            string dir = ConsoleCopy();
+            using (Process console = TestHost.StartMono(Path.Combine(dir, "GalvonixConsole.exe"), "", registry))
+            {
+                try
+                {
+                    TestHost.WaitFor(() => console.HasExited || Log(dir).Contains("Loaded integration for Example"), 60, "the console to start");
+                    Assert.False(console.HasExited, "the console ended at its start");
+                }
+                finally
+                {
+                    if (!console.HasExited)
+                    {
+                        console.Kill();
+                    }
+                }
+            }
+        }
+
+        [Fact]
         public void Job10_Start_MissingOrNonXmlConfigurationEndsWithItsExitCode()
         {
             string dir = ConsoleCopy();

@@ -18,7 +18,7 @@ mode=${1:-}
 shift
 
 if [ "$mode" = console ]; then
-  cd "$root/004_ZenlaDexGalvonixGalvonixConsole/bin/Debug" || exit 1
+  cd "$root/ZenlaDex.Galvonix.GalvonixConsole/bin/Debug" || exit 1
   # Other processes see a program run as "mono X.exe" under the runtime's name, so the console runs
   # on a copy of the runtime named after it, as on Windows: its single-instance check and -exit
   # then find the running consoles by name.
@@ -37,13 +37,13 @@ if ! (exec 3<>/dev/tcp/localhost/8000) 2>/dev/null; then
   echo $! > "$example/server.pid"
   sleep 1
 fi
-built=$root/002_ZenlaDexGalvonixAutoUpdateAutoUp/bin/Debug
+built=$root/ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication/bin/Debug
 if [ "$mode" = service ]; then
   app=$example/ProgramFiles/Quatenex/GALVONIXClient/AutoUpdateApplication
   mkdir -p "$app" && cp "$built"/*.exe "$built"/*.dll "$built"/*.config "$app"/
   # The inform action shows its message on the service's own X display (Xvfb).
   ProgramFiles=$example/ProgramFiles xvfb-run -a mono-service --no-daemon -l:"$example/service.lock" -d:"$app" \
-    "$root/003_ZenlaDexGalvonixAutoUpdateAutoUp/bin/Debug/AutoUpdateService.exe" > "$example/service.log" 2>&1 &
+    "$root/ZenlaDex.Galvonix.AutoUpdate.AutoUpdateService/bin/Debug/AutoUpdateService.exe" > "$example/service.log" 2>&1 &
   echo "AutoUpdateService started; it runs $app/AutoUpdateApplication.exe every 20 s."
   echo "Stop it with: kill \$(cat $example/service.lock)"
 elif [ "$mode" = autoupdate ]; then

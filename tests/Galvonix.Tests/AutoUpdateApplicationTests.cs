@@ -21,7 +21,7 @@ namespace ZenlaDex.Galvonix.Tests
     /// </summary>
     public class AutoUpdateApplicationTests
     {
-        private const string AppPart = "002_ZenlaDexGalvonixAutoUpdateAutoUp";
+        private const string AppPart = "ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication";
         private static readonly string Host = Dns.GetHostName();
 
         private static string Cmds(string version, string install, params string[] transactions)

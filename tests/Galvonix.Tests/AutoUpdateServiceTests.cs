@@ -22,7 +22,7 @@ namespace ZenlaDex.Galvonix.Tests
         {
             string registry = TestHost.RegistryFolder("LocalMachine", TestHost.ClientKey,
                 "<value name=\"RestartAfterInSeconds\" type=\"int\">3</value>");
-            string service = Path.Combine(TestHost.PartOutput("003_ZenlaDexGalvonixAutoUpdateAutoUp"), "AutoUpdateService.exe");
+            string service = Path.Combine(TestHost.PartOutput("ZenlaDex.Galvonix.AutoUpdate.AutoUpdateService"), "AutoUpdateService.exe");
             return TestHost.Start("mono-service", "--no-daemon -l:" + Path.Combine(programFiles, "lock") + " -d:" + programFiles +
                 " " + service, programFiles, registry, "ProgramFiles", programFiles);
         }
@@ -34,7 +34,7 @@ namespace ZenlaDex.Galvonix.Tests
             string programFiles = TestHost.NewDir("ProgramFiles");
             string appDir = Path.Combine(programFiles, "Quatenex", "GALVONIXClient", "AutoUpdateApplication");
             Directory.CreateDirectory(Path.GetDirectoryName(appDir));
-            Directory.Move(TestHost.CopyOfPart("002_ZenlaDexGalvonixAutoUpdateAutoUp"), appDir);
+            Directory.Move(TestHost.CopyOfPart("ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication"), appDir);
             string launches = Path.Combine(programFiles, "launches.txt");
             File.WriteAllText(Path.Combine(appDir, "LocalUpdateCmds.xml"), "<updatecmds><version>1.0</version><flag install=\"true\" />" +
                 "<updates><transaction><action cmd=\"run\" src=\"/bin/sh\" pending=\"true\" cmdlineparams=\"-c &quot;echo $PPID >> " +

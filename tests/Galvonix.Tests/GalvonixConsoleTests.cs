@@ -17,7 +17,7 @@ namespace ZenlaDex.Galvonix.Tests
     /// </summary>
     public class GalvonixConsoleTests
     {
-        private const string ConsolePart = "004_ZenlaDexGalvonixGalvonixConsole";
+        private const string ConsolePart = "ZenlaDex.Galvonix.GalvonixConsole";
 
         private static string ConsoleConfig(string integrations)
         {

@@ -34,7 +34,7 @@ namespace ZenlaDex.Galvonix.Tests
             get { return Path.GetDirectoryName(typeof(TestHost).Assembly.Location); }
         }
 
-        /// <summary>The build output of a part, e.g. "002_ZenlaDexGalvonixAutoUpdateAutoUp".</summary>
+        /// <summary>The build output of a part, e.g. "ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication".</summary>
         internal static string PartOutput(string part)
         {
             string dir = OutputDir;

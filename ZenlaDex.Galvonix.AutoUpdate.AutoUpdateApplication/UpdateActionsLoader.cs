@@ -17,14 +17,14 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
     public sealed class UpdateActionsLoader
     {
         private Assembly mPlugin;
-        private IActionCmdFactory mfactory = null;
+        private IActionCmdFactory mFactory = null;
 
         private UpdateActionsLoader()
         {
             string dll = Assembly.GetExecutingAssembly().Location;
             dll = dll.Substring(0, dll.IndexOf("AutoUpdateApplication.exe", StringComparison.OrdinalIgnoreCase)) + "Actions.dll";
             mPlugin = Assembly.LoadFrom(dll);
-            mfactory = (IActionCmdFactory)mPlugin.CreateInstance("ZenlaDex.Galvonix.AutoUpdate.UpdateActions.ActionCmdFactory");
+            mFactory = (IActionCmdFactory)mPlugin.CreateInstance("ZenlaDex.Galvonix.AutoUpdate.UpdateActions.ActionCmdFactory");
         }
 
         public static UpdateActionsLoader Instance
@@ -53,7 +53,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
         [SuppressMessage("Microsoft.Naming", "CA1716:IdentifiersShouldNotMatchKeywords", MessageId = "Factory", Justification = "Not used to semantically relate to the Factory Pattern.")]
         public IActionCmdFactory ActionCmdFactory()
         {
-            return mfactory;
+            return mFactory;
         }
     }
 }

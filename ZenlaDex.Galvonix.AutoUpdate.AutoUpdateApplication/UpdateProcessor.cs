@@ -113,7 +113,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
                     continue;
                 }
                 
-                UpdateAction tmp = null;
+                UpdateAction action = null;
                 /*
                  * This method returns the currently first pending action cmd or null.
                  * if there is a pending action it will try and execute it.
@@ -124,13 +124,13 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
                  */
                 do
                 {
-                    tmp = transaction.GetFirstPendingAction();
-                    if (tmp == null)
+                    action = transaction.GetFirstPendingAction();
+                    if (action == null)
                     {
                         break;
                     }
 
-                    IActionCmd cmd = tmp.GetActionCmd();
+                    IActionCmd cmd = action.GetActionCmd();
                     if (null == cmd)
                     {
                         log.Error("UpdateProcessor: Unknown cmd, transaction ended.");
@@ -144,7 +144,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
                         if (0 == result)
                         {
                             log.Info("UpdateProcessor: Successfully executed cmd " + cmd.GetName() + "." + cmd.GetCmdSummary());
-                            tmp.MarkAsDone();
+                            action.MarkAsDone();
                             mUpdateCommandsLocal.SaveToFile(GetLocalUpdateCmdsFilePath());
                         }
                         else
@@ -169,7 +169,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
                         }
                     }
                 }
-                while (tmp != null);
+                while (action != null);
             }
             if (needRestart)
             {

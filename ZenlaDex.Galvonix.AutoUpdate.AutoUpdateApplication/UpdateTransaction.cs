@@ -167,14 +167,14 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
 
         private string GetMachineFilterContents()
         {
-            string tmpResult = "*";
-            XPathNavigator actionNode = mTransactionNode.SelectSingleNode("machinefilter");
-            if (null == actionNode)
+            string filter = "*";
+            XPathNavigator filterNode = mTransactionNode.SelectSingleNode("machinefilter");
+            if (null == filterNode)
             {
-                return tmpResult;
+                return filter;
             }
-            tmpResult = actionNode.Value;
-            return tmpResult;
+            filter = filterNode.Value;
+            return filter;
         }
     }
 }

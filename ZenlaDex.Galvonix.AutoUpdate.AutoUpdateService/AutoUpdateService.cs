@@ -88,9 +88,9 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateService
       EventWaitHandleSecurity waitHandleSecurity = new EventWaitHandleSecurity();
 
       // Allow a user to release (set) the wait handle
-      string networkServiceSid = "NT AUTHORITY\\SYSTEM";
+      string systemAccount = "NT AUTHORITY\\SYSTEM";
       EventWaitHandleAccessRule rule =
-        new EventWaitHandleAccessRule(networkServiceSid,
+        new EventWaitHandleAccessRule(systemAccount,
             EventWaitHandleRights.FullControl, AccessControlType.Allow);
       waitHandleSecurity.AddAccessRule(rule);
 
@@ -190,13 +190,13 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateService
           {
             if (key != null)
             {
-              Object writeObj = key.GetValue("RestartAfterInSeconds");
-              if (writeObj != null)
+              Object restartAfterValue = key.GetValue("RestartAfterInSeconds");
+              if (restartAfterValue != null)
               {
                 // The registry value is in seconds and WaitOne takes milliseconds, e.g. 7200
                 // becomes 7200000. A value that is not a DWORD fails the cast and falls to the
                 // default.
-                return (Int32)writeObj * 1000;
+                return (Int32)restartAfterValue * 1000;
               }
             }
           }

@@ -61,28 +61,28 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
  
             // Execute command
             String dst = Destination();
-            InstalledUpdatesClient iS = null;
+            InstalledUpdatesClient client = null;
 
             try {
                 // get this computers name
                 String myName = Dns.GetHostName();
 
-                iS = new InstalledUpdatesClient();
+                client = new InstalledUpdatesClient();
 
                 Integration installedUpdate = new Integration();
                 installedUpdate.Id = UpdateId();
                 installedUpdate.Name = UpdateName();
                 installedUpdate.Version = Version();
 
-                iS.PutInstalledUpdate(myName, UpdateId(), installedUpdate);
-                iS.Close();
+                client.PutInstalledUpdate(myName, UpdateId(), installedUpdate);
+                client.Close();
                 log.Info("Execute reportupdate succeeded.");
                 return 0;
             }
             catch(Exception e) {
                 log.Error("Execute reportupdate failed with this message:" + e.Message);
-                if (iS != null) {
-                    iS.Abort();
+                if (client != null) {
+                    client.Abort();
                 }
                 return 1;
             }

@@ -675,10 +675,10 @@ namespace ZenlaDex.Galvonix.GalvonixConsole
 
         private static string GetGIIPluginsDir()
         {
-            using (RegistryKey hklm = Registry.ClassesRoot)
+            using (RegistryKey classesRoot = Registry.ClassesRoot)
             {
-                RegistryKey complevelKey = hklm.OpenSubKey("ZenlaDex\\shell\\open\\command");
-                if (complevelKey == null)
+                RegistryKey commandKey = classesRoot.OpenSubKey("ZenlaDex\\shell\\open\\command");
+                if (commandKey == null)
                 {
                     //IMPAX Client is not installed, so default it to known dir's
                     if (OsInfo.getOSArchitecture() == 64)
@@ -688,9 +688,9 @@ namespace ZenlaDex.Galvonix.GalvonixConsole
                     return System.Environment.GetEnvironmentVariable("ProgramFiles") + "\\Quatenex\\IMPAX Client Plugins\\";
                 }
 
-                using (complevelKey)
+                using (commandKey)
                 {
-                    string gii_plugins_dir = (string) complevelKey.GetValue("");
+                    string gii_plugins_dir = (string) commandKey.GetValue("");
                     // The registry command value may be quoted; the quotes are stripped before the
                     // path is cut.
                     char[] quote = { '\"' };

@@ -16,9 +16,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
         [SuppressMessage("Microsoft.Usage", "CA1801:ReviewUnusedParameters", MessageId = "args", Justification = "These may be used for future parameter transfer between AutoUpdateApplication and Actions.dll")]
         static void Main(string[] args)
         {
-            Thread t = null;
-            ThreadStart ts = new ThreadStart(UpDaterThread);
-            t = new Thread(ts);
+            Thread t = new Thread(new ThreadStart(UpDaterThread));
             t.Start();
             t.Join();
         }

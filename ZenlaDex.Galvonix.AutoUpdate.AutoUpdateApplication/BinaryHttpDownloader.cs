@@ -33,8 +33,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
 
             HttpWebRequest request = MakeRequest(fullUrl);
 
-            HttpWebResponse response = null;
-            response = (HttpWebResponse)request.GetResponse();
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
             byte[] buffer = new byte[4096];
             using (Stream stream = response.GetResponseStream())

@@ -77,8 +77,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
 
             while (resultNodeIterator.MoveNext())
             {
-                XPathNavigator tmp = resultNodeIterator.Current;
-                resultList.Insert(resultList.Count, new UpdateTransaction(tmp.Clone()));
+                resultList.Add(new UpdateTransaction(resultNodeIterator.Current.Clone()));
             }
             return resultList;
         }

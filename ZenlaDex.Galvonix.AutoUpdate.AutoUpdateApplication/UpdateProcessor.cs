@@ -85,7 +85,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
 
         private bool IsLocalCmdProcessingComplete()
         {
-            return (mUpdateCommandsLocal.IsLocalCmdProcessingComplete());
+            return mUpdateCommandsLocal.IsLocalCmdProcessingComplete();
         }
 
         private void ProcessLocalCmdsFile()
@@ -294,8 +294,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.AutoUpdateApplication
                 if (updateUri.StartsWith("http", StringComparison.OrdinalIgnoreCase)) // http download required
                 {
                     HttpWebRequest request = MakeRequest(updateUri);
-                    HttpWebResponse response = null;
-                    response = (HttpWebResponse)request.GetResponse();
+                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
                     InstallerUpdateCommands remoteCmds = null;
                     using (Stream stream = response.GetResponseStream())

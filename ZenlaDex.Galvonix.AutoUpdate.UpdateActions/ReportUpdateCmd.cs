@@ -161,8 +161,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
         }
 
         private Boolean MustRunAsAdmin() {
-            Boolean retVal = RunAsAdmin() == "true" ? true : false;
-            return retVal;
+            return RunAsAdmin() == "true";
         }
 
         /// <summary>

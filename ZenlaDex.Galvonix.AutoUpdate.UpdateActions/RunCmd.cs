@@ -131,8 +131,7 @@ namespace ZenlaDex.Galvonix.AutoUpdate.UpdateActions {
         }
 
         private Boolean MustRunAsAdmin() {
-            Boolean retVal = RunAsAdmin() == "true" ? true : false;
-            return retVal;
+            return RunAsAdmin() == "true";
         }
     }
 }

@@ -188,7 +188,6 @@ namespace ZenlaDex.Galvonix.GalvonixConsole
             
             try
             {
-                consoleDoc = new XmlDocument();
                 // A null resolver stops the loader from fetching external DTDs or entities named
                 // in the file.
                 consoleDoc.XmlResolver = null;

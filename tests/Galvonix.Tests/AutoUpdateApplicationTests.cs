@@ -17,7 +17,7 @@ using ZenlaDex.Galvonix.Stubs;
 namespace ZenlaDex.Galvonix.Tests
 {
     /// <summary>
-    /// Jobs 1 to 7: AutoUpdateApplication.exe with its plug-in Actions.dll.
+    /// AutoUpdateApplication.exe with its plug-in Actions.dll.
     /// </summary>
     public class AutoUpdateApplicationTests
     {
@@ -87,7 +87,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job1_NewRemoteCommandFile_IsSavedAsLocalCopyAndRestartAsked()
+        public void NewRemoteCommandFile_IsSavedAsLocalCopyAndRestartAsked()
         {
             using (AppRun run = new AppRun())
             {
@@ -102,7 +102,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job1_RemoteNotReleasedOrOfTheSameVersion_IsNotCopied()
+        public void RemoteNotReleasedOrOfTheSameVersion_IsNotCopied()
         {
             using (AppRun run = new AppRun())
             {
@@ -120,7 +120,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job2_LocalCommandFile_RunsPendingActionsInOrderUntilOneFails()
+        public void LocalCommandFile_RunsPendingActionsInOrderUntilOneFails()
         {
             using (AppRun run = new AppRun())
             {
@@ -138,7 +138,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job2_FlagOtherThanTrue_DeletesLocalFileAndKeepsActionsDll()
+        public void FlagOtherThanTrue_DeletesLocalFileAndKeepsActionsDll()
         {
             using (AppRun run = new AppRun())
             {
@@ -157,7 +157,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job2_RegistryPathsWithoutTheExpectedNames_RunLocalActionsWithTheOwnActionsDll()
+        public void RegistryPathsWithoutTheExpectedNames_RunLocalActionsWithTheOwnActionsDll()
         {
             using (AppRun run = new AppRun())
             {
@@ -174,7 +174,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job2_UnknownCmd_EndsItsTransactionOnly()
+        public void UnknownCmd_EndsItsTransactionOnly()
         {
             using (AppRun run = new AppRun())
             {
@@ -198,7 +198,7 @@ namespace ZenlaDex.Galvonix.Tests
         [InlineData("{0}x", false)]
         [InlineData("zzq1,[zzq2,{0}]", true)]
         [InlineData("zzq1,^[zzq2,{0}]", false)]
-        public void Job3_MachineFilter_DecidesWhetherTransactionRunsHere(string filter, bool runsHere)
+        public void MachineFilter_DecidesWhetherTransactionRunsHere(string filter, bool runsHere)
         {
             // The first transaction names another machine; the second is decided by its own filter.
             string xml = Cmds("1.0.0.0", "true", Transaction("zzq9"), Transaction(string.Format(filter, Host, Host.Substring(0, 1))));
@@ -210,7 +210,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job4_Download_WritesSourceToDestinationWithPlaceholdersReplaced()
+        public void Download_WritesSourceToDestinationWithPlaceholdersReplaced()
         {
             string served = TestHost.NewDir("served");
             File.WriteAllText(Path.Combine(served, "payload.txt"), "payload");
@@ -227,7 +227,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job4_Download_EmptySourceGives2AndFailureLeavesNoFile()
+        public void Download_EmptySourceGives2AndFailureLeavesNoFile()
         {
             string dst = TestHost.NewDir("download") + "\\payload.txt";
             Assert.Equal(2, Create("<action cmd=\"download\" src=\"\" dst=\"" + dst + "\" />").Execute());
@@ -243,13 +243,13 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job5_Run_ReturnsTheProgramsExitCode()
+        public void Run_ReturnsTheProgramsExitCode()
         {
             Assert.Equal(3, Create("<action cmd=\"run\" src=\"/bin/sh\" cmdlineparams=\"-c &quot;exit 3&quot;\" />").Execute());
         }
 
         [Fact]
-        public void Job6_Inform_ClosesItselfAfterItsDurationWithNo()
+        public void Inform_ClosesItselfAfterItsDurationWithNo()
         {
             IActionCmd cmd = Create("<action cmd=\"inform\" messagetype=\"question\" messagetitle=\"Install now?\" " +
                 "messagetext=\"Install the update?\" messageoptions=\"yesno\" messageduration=\"1\" />");
@@ -257,7 +257,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job7_ReportUpdate_PutsTheUpdateForThisHost()
+        public void ReportUpdate_PutsTheUpdateForThisHost()
         {
             // The stand-in listens where AutoUpdateApplication's config sends the report.
             ClientSection client = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");

@@ -8,7 +8,7 @@ using Xunit;
 namespace ZenlaDex.Galvonix.Tests
 {
     /// <summary>
-    /// Job 8: AutoUpdateService.exe run by mono-service.
+    /// AutoUpdateService.exe run by mono-service.
     /// </summary>
     public class AutoUpdateServiceTests
     {
@@ -28,7 +28,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job8_Service_LaunchesUpdaterAndRelaunchesItAfterTheInterval()
+        public void Service_LaunchesUpdaterAndRelaunchesItAfterTheInterval()
         {
             // The updater installed under ProgramFiles, kept busy by a run action that notes the updater's pid.
             string programFiles = TestHost.NewDir("ProgramFiles");
@@ -63,7 +63,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job8_Service_WaitsTheIntervalWhenTheUpdaterCannotBeStarted()
+        public void Service_WaitsTheIntervalWhenTheUpdaterCannotBeStarted()
         {
             // No updater is installed under ProgramFiles.
             string programFiles = TestHost.NewDir("ProgramFiles");

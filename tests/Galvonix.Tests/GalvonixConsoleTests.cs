@@ -13,7 +13,7 @@ using ZenlaDex.Galvonix.GalvonixFramework;
 namespace ZenlaDex.Galvonix.Tests
 {
     /// <summary>
-    /// Jobs 10 to 14: GalvonixConsole.exe on GalvonixFramework.dll.
+    /// GalvonixConsole.exe on GalvonixFramework.dll.
     /// </summary>
     public class GalvonixConsoleTests
     {
@@ -92,7 +92,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job10_Start_MergesGIIPluginsAndLoadsEachIntegration()
+        public void Start_MergesGIIPluginsAndLoadsEachIntegration()
         {
             // A plug-ins folder as HKCR\ZenlaDex\shell\open\command points to it, with one GII plug-in.
             string client = TestHost.NewDir("client");
@@ -125,7 +125,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job10_Start_CommandOutsideAClientFolder_LoadsWithoutPlugins()
+        public void Start_CommandOutsideAClientFolder_LoadsWithoutPlugins()
         {
             string registry = TestHost.RegistryFolder("ClassesRoot", "ZenlaDex\\shell\\open\\command",
                 "<value name=\"\" type=\"string\">/opt/viewer/AppStart.exe</value>");
@@ -148,7 +148,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job10_Start_MissingOrNonXmlConfigurationEndsWithItsExitCode()
+        public void Start_MissingOrNonXmlConfigurationEndsWithItsExitCode()
         {
             string dir = ConsoleCopy();
             string exe = Path.Combine(dir, "GalvonixConsole.exe");
@@ -160,7 +160,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job10_Tray_ShowsWhichIntegrationTypesLoaded()
+        public void Tray_ShowsWhichIntegrationTypesLoaded()
         {
             using (IntegrationContainer console = StartedConsole())
             {
@@ -170,7 +170,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job11_About_ShowsEachIntegrationWithItsVersion()
+        public void About_ShowsEachIntegrationWithItsVersion()
         {
             using (IntegrationContainer console = StartedConsole())
             {
@@ -185,7 +185,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job12_Configure_SavesTheChangedConfiguration()
+        public void Configure_SavesTheChangedConfiguration()
         {
             using (IntegrationContainer console = StartedConsole())
             {
@@ -201,7 +201,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job13_Exit_UnloadsEveryIntegration()
+        public void Exit_UnloadsEveryIntegration()
         {
             using (IntegrationContainer console = StartedConsole())
             {
@@ -211,7 +211,7 @@ namespace ZenlaDex.Galvonix.Tests
         }
 
         [Fact]
-        public void Job14_ExitArgument_EndsTheRunningConsoleAndItself()
+        public void ExitArgument_EndsTheRunningConsoleAndItself()
         {
             // The consoles run on a copy of the runtime named after the console, as the README's start does.
             string dir = ConsoleCopy();
